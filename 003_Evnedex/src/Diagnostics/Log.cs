@@ -20,6 +20,7 @@ namespace Evnedex.Diagnostics
       Error,
       Warning,
       Info,
+      Support,
       Debug,
       Disabled,
 
@@ -36,6 +37,9 @@ namespace Evnedex.Diagnostics
       Linq,
       Performance,
       Test,
+      General,
+      Trace,
+      Info,
 
       Num
    }

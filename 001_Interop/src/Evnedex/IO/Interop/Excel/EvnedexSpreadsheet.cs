@@ -20,6 +20,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using OxCell = DocumentFormat.OpenXml.Spreadsheet.Cell;
+using Tuple = System.Tuple;
 #endregion
 
 namespace Evnedex.IO.Interop.Excel
