@@ -701,12 +701,13 @@ namespace Evnedex.IO.Interop.Excel
     public string GetStringValue(OxCell cell)
     {
       Log.AppendLine(string.Format("GetStringValue: {0}", cell.GetAttribute("r", "").Value), LogCategory.Info, LogLevel.Debug, true);
-      // A cell without a value element reads as an empty string, whatever its type.
+      // A cell without a value element reads as its inline string, as SetValue(string) writes
+      // text, or else as an empty string.
       if (cell.CellValue == null)
-        return string.Empty;
+        return cell.InlineString?.InnerText ?? string.Empty;
 
       string value = "";
-      string type  = cell.GetAttribute("t", "").Value;
+      string type  = cell.DataType?.InnerText;
 
       if (!string.IsNullOrEmpty(type))
       {
@@ -748,7 +749,7 @@ namespace Evnedex.IO.Interop.Excel
       if (cell.CellValue == null)
         return DateTime.MinValue;
 
-      string type = cell.GetAttribute("t", "").Value;
+      string type = cell.DataType?.InnerText;
       // Only cells without a type or with type "n" are accepted; a shared string cell throws, even
       // if its text looks like a date.
       if (!string.IsNullOrEmpty(type) && type != "n")
@@ -769,7 +770,7 @@ namespace Evnedex.IO.Interop.Excel
       if (cell.CellValue == null)
         return 0;
 
-      string type = cell.GetAttribute("t", "").Value;
+      string type = cell.DataType?.InnerText;
       if (!string.IsNullOrEmpty(type) && type != "n")
         throw new Exception($"Type van cel {cell.GetAttribute("r", "").Value} is niet numeriek");
 
@@ -786,7 +787,7 @@ namespace Evnedex.IO.Interop.Excel
       if (cell.CellValue == null)
         return 0.0;
 
-      string type = cell.GetAttribute("t", "").Value;
+      string type = cell.DataType?.InnerText;
       if (!string.IsNullOrEmpty(type) && type != "n")
         throw new Exception($"Type van cel {cell.GetAttribute("r", "").Value} is niet numeriek");
 
