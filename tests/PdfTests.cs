@@ -77,6 +77,10 @@ namespace Evnedex.Tests
             Assert.Contains("(*CONCEPT* Pagina 1 van 1 *CONCEPT*)", pdf);
             Assert.Contains("0.707 0.707 -0.707 0.707 0 0 cm 0.827 0.827 0.827 rg", pdf);
             Assert.Contains("BT /F1 100 Tf 300 100 Td ( CONCEPT ) Tj ET", pdf);
+
+            Assert.DoesNotContain("( CONCEPT )", Convert(2));
+            Convert(3);
+            Assert.DoesNotContain("( CONCEPT )", Convert(1));
         }
 
         [Fact]

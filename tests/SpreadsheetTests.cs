@@ -103,6 +103,33 @@ namespace Evnedex.Tests
         }
 
         [Fact]
+        public void WritingAnOpenedWorkbookKeepsItsSheets()
+        {
+            var stream = new MemoryStream();
+            SharedStringWorkbook().CopyTo(stream);
+            using (var s = EvnedexSpreadsheet.Open(stream))
+            {
+                s.SetValue(s.GetCell("Nieuw", "A", 1), 6);
+                s.Save();
+            }
+            using (var s = EvnedexSpreadsheet.Open(stream))
+            {
+                Assert.Equal("1", s.ReadRawCell("Data", "A", 1).Text);
+                Assert.Equal("6", s.ReadRawCell("Nieuw", "A", 1).Text);
+                s.SetValue(s.GetCell("Data", "B", 1), 5);
+                s.Save();
+            }
+            using (var document = SpreadsheetDocument.Open(new MemoryStream(stream.ToArray()), false))
+            {
+                var workbook = document.WorkbookPart;
+                Assert.Equal(new[] { "Data", "Nieuw" }, workbook.Workbook.Sheets.Elements<Sheet>().Select(sheet => sheet.Name.Value));
+                Assert.Equal(2, workbook.WorksheetParts.Count());
+            }
+            using (var s = EvnedexSpreadsheet.Open(new MemoryStream(stream.ToArray())))
+                Assert.Equal("5", s.ReadRawCell("Data", "B", 1).Text);
+        }
+
+        [Fact]
         public void UnknownSheetThrows()
         {
             using (var s = EvnedexSpreadsheet.Open(SharedStringWorkbook()))

@@ -559,7 +559,8 @@ namespace Evnedex.IO.Interop.Excel
 
             // If the worksheet does not contain a row with the specified row index, insert one.
             Row row;
-            // A missing row is appended at the end of the sheet data.
+            // A missing row goes before the first row with a higher index, so rows stay in
+            // ascending order; with none higher it is appended at the end of the sheet data.
             if (sheetData.Elements<Row>().Where(r => r.RowIndex == rowIndex).ToList().Count != 0)
             {
                 row = sheetData.Elements<Row>().Where(r => r.RowIndex == rowIndex).First();
@@ -567,7 +568,7 @@ namespace Evnedex.IO.Interop.Excel
             else
             {
                 row = new Row() { RowIndex = rowIndex };
-                sheetData.Append(row);
+                sheetData.InsertBefore(row, sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex > rowIndex));
             }
 
             // If there is not a cell with the specified column name, insert one.

@@ -417,9 +417,9 @@ namespace Evnedex.IO.Interop.Excel
     /// <summary>Genereert workbook.xml vanuit de _sheets buffer via directe byte[] serialisatie.</summary>
     private void FeedWorkbookXml()
     {
-      // Rebuilds the whole workbook.xml from _sheets on each call, so it lists only the sheets
-      // registered in this instance; names are escaped, while sheet ids and relationship ids are
-      // written as they are.
+      // Rebuilds the whole workbook.xml from _sheets on each call, so it lists the sheets
+      // registered in this instance, an opened workbook's own ones included; names are escaped,
+      // while sheet ids and relationship ids are written as they are.
       var sb = new System.Text.StringBuilder();
       sb.Append(@"<?xml version=""1.0"" encoding=""UTF-8"" standalone=""yes""?>");
       sb.Append(@"<workbook xmlns=""http://schemas.openxmlformats.org/spreadsheetml/2006/main""");
@@ -444,12 +444,14 @@ namespace Evnedex.IO.Interop.Excel
     /// </summary>
     public void Save()
     {
-      // Only sheets registered through GetCell in this instance are written; each part's content
-      // is replaced completely by XML built from the buffer, so a sheet with no buffered values
-      // gets an empty sheetData.
+      // Only sheets that GetCell was called for in this instance are written, so the other sheets
+      // of an opened workbook keep their content; each written part's content is replaced
+      // completely by XML built from the buffer, so a sheet with no buffered values gets an empty
+      // sheetData.
       foreach (Tuple<string, string, uint> sheet in _sheets)
       {
         string        sheetName = sheet.Item2;
+        if (!_cellBuffer.ContainsKey(sheetName)) continue;
         WorksheetPart wsp       = WorkbookPart.GetPartById(sheet.Item1) as WorksheetPart;
         using (var mem = new MemoryStream(Encoding.UTF8.GetBytes(BuildWorksheetXml(sheetName))))
           wsp.FeedData(mem);
@@ -602,6 +604,21 @@ namespace Evnedex.IO.Interop.Excel
       return index;
     }
 
+    /// <summary>Registreert de bladen uit workbook.xml in de _sheets buffer.</summary>
+    private void ReadWorkbookXml()
+    {
+      using (Stream s = WorkbookPart.GetStream())
+      using (XmlReader reader = XmlReader.Create(s))
+      {
+        while (reader.Read())
+        {
+          if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "sheet")
+            _sheets.Add(Tuple.Create(reader.GetAttribute("id", "http://schemas.openxmlformats.org/officeDocument/2006/relationships"),
+                                     reader.GetAttribute("name"), uint.Parse(reader.GetAttribute("sheetId"))));
+        }
+      }
+    }
+
     /// <summary>
     /// Zoekt een blad op naam. Als het niet bestaat, wordt een ArgumentException gegooid.
     /// </summary>
@@ -662,6 +679,10 @@ namespace Evnedex.IO.Interop.Excel
     /// </summary>
     private WorksheetPart GetOrCreateWorksheetPartByName(string name)
     {
+      // The sheets an opened workbook already has are registered first, so an existing name reuses
+      // its part and FeedWorkbookXml keeps listing them.
+      if (_sheets.Count == 0)
+        ReadWorkbookXml();
       // Lookup is by exact name, so only the first call for a name creates a part, and later
       // GetCell calls for that sheet reuse it.
       Tuple<string, string, uint> cached = _sheets.FirstOrDefault(s => s.Item2 == name);

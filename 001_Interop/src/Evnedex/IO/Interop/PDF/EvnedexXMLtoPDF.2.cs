@@ -70,7 +70,8 @@ namespace Evnedex.IO.Interop.PDF
          EO.Base.Runtime.EnableCrashReport = false;
    #region populate PDF-specific HTML formatting options
          
-      // enable CrashDataAvailable to get and save debug info
+      // enable CrashDataAvailable to get and save debug info, attached once however often this runs
+      EO.Base.Runtime.CrashDataAvailable -= new EO.Base.CrashDataEventHandler(Runtime_CrashDataAvailable);
       EO.Base.Runtime.CrashDataAvailable += new EO.Base.CrashDataEventHandler(Runtime_CrashDataAvailable);
 
       // Load XSLT
@@ -117,6 +118,8 @@ namespace Evnedex.IO.Interop.PDF
          // sheetWidth - 0.8 and height is sheetHeight - 0.8.
          HtmlToPdf.Options.OutputArea = new System.Drawing.RectangleF(sheetLeft, sheetTop, sheetWidth - (sheetRight + sheetLeft), sheetHeight - (sheetTop + sheetBottom));
          Evnedex.Diagnostics.Log.AppendLine("Set EO.Pdf.HtmlToPdf.Options.OutputArea");
+         // a watermark left on the shared options by a draft (3) goes
+         HtmlToPdf.Options.BeforeRenderPage = null;
       }
 
       // CSS Media type
@@ -136,9 +139,9 @@ namespace Evnedex.IO.Interop.PDF
             HtmlToPdf.Options.HeaderHtmlFormat = @"<div style='text-align:center'><n10>Verzoekschrift WSNP ex art. 284 Fw.</n10></div>";
             HtmlToPdf.Options.FooterHtmlFormat = "<div style='text-align:center'><n10>Pagina  {page_number} van {total_pages}</n10></div>";
          }
-         // The handler is only assigned for 3, so after such a call it stays attached to the
-         // static options for later calls too.
-         if (WhichOne == 3) HtmlToPdf.Options.BeforeRenderPage = new PdfPageEventHandler(BeforeRenderPageConcept);
+         // The handler is assigned for 3 and removed for 2, so a draft's watermark does not stay on
+         // the static options for later calls.
+         HtmlToPdf.Options.BeforeRenderPage = WhichOne == 3 ? new PdfPageEventHandler(BeforeRenderPageConcept) : null;
       }
 
    #endregion
@@ -146,14 +149,13 @@ namespace Evnedex.IO.Interop.PDF
       me = new MemoryStream();
       HtmlToPdf.ConvertHtml(sb.ToString(), me);
       Evnedex.Diagnostics.Log.AppendLine("<- XMLToPDF");
-      // GetBuffer returns the whole backing array, which can be longer than the written PDF, so
-      // the bytes past the stream's Length are unused capacity.
-      return me.GetBuffer();
+      // ToArray copies only the stream's Length, not the unused capacity of its backing array.
+      return me.ToArray();
    }
       /// <summary>Handles the CrashDataAvailable event of the Runtime control.</summary>
       /// <param name="sender">The source of the event.</param>
       /// <param name="e">The <see cref="EO.Base.CrashDataEventArgs"/> instance containing the event data.</param>
-      void Runtime_CrashDataAvailable( object sender, CrashDataEventArgs e )
+      static void Runtime_CrashDataAvailable( object sender, CrashDataEventArgs e )
       {
          // Millisecond timestamps keep crash files apart; the file lands in the process working
          // directory.

@@ -4,7 +4,7 @@
  * constructor registers the EO license, and when the EOBaseLogFileOn setting is "1" it also sends
  * EO's log to a file. XMLtoPDF sets the page size, output area, header, footer and the per-page
  * watermark handler on HtmlToPdf.Options before ConvertHtml runs. WhichOne picks the layout, and
- * BeforeRenderPageConcept is attached only for value 3.
+ * BeforeRenderPageConcept is attached only for value 3; values 1 and 2 remove it.
  */
 using System;
 using System.IO;
@@ -93,7 +93,10 @@ namespace Evnedex.IO.Interop.PDF
             EO.Base.Runtime.EnableCrashReport = false;
 
             // Crash data that EO raises through this event is saved to a file by
-            // Runtime_CrashDataAvailable.
+            // Runtime_CrashDataAvailable; removing it first keeps it attached once, whatever the
+            // number of calls.
+            EO.Base.Runtime.CrashDataAvailable -=
+                     new CrashDataEventHandler(Runtime_CrashDataAvailable);
             EO.Base.Runtime.CrashDataAvailable +=
                      new CrashDataEventHandler(Runtime_CrashDataAvailable);
 
@@ -143,11 +146,13 @@ namespace Evnedex.IO.Interop.PDF
 
                 // define m Output Area
                 EO.Pdf.HtmlToPdf.Options.OutputArea = new RectangleF(
+                    (float)leftMargin,
                     (float)topMargin,
-                    (float)bottomMargin,
                     (float)PageWidth - (rightMargin + leftMargin),
                     (float)PageHeight - (topMargin + bottomMargin));
                 Log.AppendLine("Set EO.Pdf.HtmlToPdf.Options.OutputArea");
+                // The options are shared by every call: a watermark left by a draft goes.
+                EO.Pdf.HtmlToPdf.Options.BeforeRenderPage = null;
             }
 
             else if (WhichOne == 2 || WhichOne == 3)
@@ -163,8 +168,8 @@ namespace Evnedex.IO.Interop.PDF
                 float leftMargin = 0.5f;
                 // define m Output Area
                 EO.Pdf.HtmlToPdf.Options.OutputArea = new RectangleF(
+                    (float)leftMargin,
                     (float)topMargin,
-                    (float)bottomMargin,
                     (float)PageWidth - (rightMargin + leftMargin),
                     (float)PageHeight - (topMargin + bottomMargin));
                 Log.AppendLine("Set EO.Pdf.HtmlToPdf.Options.OutputArea");
@@ -196,6 +201,10 @@ namespace Evnedex.IO.Interop.PDF
                     // BeforeRenderPage callback set earlier on these options.
                     EO.Pdf.HtmlToPdf.Options.BeforeRenderPage = new PdfPageEventHandler(BeforeRenderPageConcept);
                 }
+                else
+                {
+                    EO.Pdf.HtmlToPdf.Options.BeforeRenderPage = null;
+                }
             }
 
             MemoryStream stream = new MemoryStream();
@@ -210,7 +219,7 @@ namespace Evnedex.IO.Interop.PDF
         /// The file name holds the time down to the millisecond: "EOcrash_", then 17 digits, then
         /// ".dat". The name is relative, so it resolves against the process's current directory.
         /// </summary>
-        private void Runtime_CrashDataAvailable(object sender, EO.Base.CrashDataEventArgs e)
+        private static void Runtime_CrashDataAvailable(object sender, EO.Base.CrashDataEventArgs e)
         {
             File.WriteAllBytes("EOcrash_" + DateTime.Now.ToString("yyyyMMddHHmmssfff")
             + ".dat", e.Data);
