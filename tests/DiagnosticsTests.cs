@@ -64,6 +64,10 @@ namespace Evnedex.Tests
             Assert.DoesNotContain("info", text);
             Assert.DoesNotContain("general", text);
             Assert.Contains("test", text);
+
+            Log.Level = LogLevel.Disabled;
+            Log.AppendLine("uitgeschakeld", LogCategory.Test, LogLevel.Always);
+            Assert.DoesNotContain("uitgeschakeld", Output.ToString());
         }
 
         [Fact]
@@ -186,6 +190,10 @@ namespace Evnedex.Tests
             Assert.Contains("   Name: a", text);
             Assert.Contains("      Name: b", text);
             Assert.Contains("Tags: NULL", text);
+
+            var self = new Node { Name = "zelf" };
+            self.Child = self;
+            Assert.Contains("Child: Node", self.BuildValueString());
         }
 
         private class OtherFactory : ExtendedValueFactory

@@ -55,28 +55,36 @@ namespace Evnedex.Diagnostics
    public static class Exceptions
    {
       /// <summary>
-      /// The list has no locking, so registering while Handle runs from another thread can fail.
+      /// Every use of the list takes its lock, and Handle runs the handlers from a copy, so
+      /// registering while Handle runs from another thread is safe.
       /// </summary>
       private static List<ExceptionHandler> Handlers = new List<ExceptionHandler>();
 
       public static void Register(ExceptionHandler handler)
       {
-         Handlers.Add(handler);
+         lock (Handlers)
+            Handlers.Add(handler);
       }
 
       public static void Unregister(ExceptionHandler handler)
       {
-         Handlers.Remove(handler);
+         lock (Handlers)
+            Handlers.Remove(handler);
       }
 
       public static void Handle(Exception x)
       {
          // When nothing is registered, a default handler is added and kept, so later calls reuse
          // it.
-         if (Handlers.Count() == 0)
-            Handlers.Add(new DefaultExceptionHandler());
+         List<ExceptionHandler> handlers;
+         lock (Handlers)
+         {
+            if (Handlers.Count() == 0)
+               Handlers.Add(new DefaultExceptionHandler());
+            handlers = Handlers.ToList();
+         }
 
-         foreach (var h in Handlers)
+         foreach (var h in handlers)
          {
             h.DoHandle(x);
          }

@@ -46,6 +46,9 @@ namespace Evnedex.Diagnostics
          if (type == typeof(String))
             return true;
 
+         if (type == typeof(Decimal))
+            return true;
+
          return false;
       }
 
@@ -74,8 +77,8 @@ namespace Evnedex.Diagnostics
       }
 
       /// <summary>
-      /// Recursion has no depth limit, so an object graph that refers back to itself recurses
-      /// without end.
+      /// Like Log.LogObject, only five levels are walked, which also ends an object graph that
+      /// refers back to itself; a deeper object gives only its type name.
       /// </summary>
       public static String BuildValueString(this object o, int indent = 0)
       {
@@ -88,6 +91,10 @@ namespace Evnedex.Diagnostics
          else if (CanConvertToString(o.GetType()))
          {
             sb.Append(string.Format("{0}", o));
+         }
+         else if (indent >= 5)
+         {
+            sb.Append(o.GetType().Name);
          }
          else if (o is IEnumerable)
          {

@@ -9,7 +9,8 @@ using System.Text;
 namespace Evnedex.Diagnostics
 {
    /// <summary>
-   /// Lower values are more severe; a message passes when its level is at or below Level.
+   /// Lower values are more severe; a message passes when its level is at or below Level, and
+   /// none passes when Level is Disabled.
    /// </summary>
    public enum LogLevel
    {
@@ -98,9 +99,8 @@ namespace Evnedex.Diagnostics
             if (Category != LogCategory.Undefined && Category != category)
                return; // Filtering is applied and this does not meet our expectations.
 
-            // With Level at Debug, Always through Debug all pass; Disabled still lets Always
-            // messages through.
-            if (Level < level)
+            // With Level at Debug, Always through Debug all pass; Disabled lets no message through.
+            if (Level < level || Level == LogLevel.Disabled)
                return;
 
             // Each appended piece gets its own timestamp, even pieces meant to continue a single
@@ -168,6 +168,11 @@ namespace Evnedex.Diagnostics
             return true;
          }
 
+         if (type == typeof(decimal))
+         {
+            return true;
+         }
+
          if (type.BaseType != null && type.BaseType.IsPrimitive)
          {
             return true;
@@ -221,6 +226,7 @@ namespace Evnedex.Diagnostics
                   foreach (var child in (obj as System.Array))
                   {
                      LogObject(indent + 1, child, category, level);
+                     Append("\r\n", category, level);
                   }
                }
                else
