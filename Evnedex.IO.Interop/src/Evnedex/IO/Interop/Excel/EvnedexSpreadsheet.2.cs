@@ -167,21 +167,21 @@ namespace Evnedex.IO.Interop.Excel
         /// </summary>
         public static EvnedexSpreadsheet Open(MemoryStream stream, bool editable = true)
         {
-            EvnedexSpreadsheet emd = new EvnedexSpreadsheet();
-            emd.Document = SpreadsheetDocument.Open(stream, editable);
+            EvnedexSpreadsheet result = new EvnedexSpreadsheet();
+            result.Document = SpreadsheetDocument.Open(stream, editable);
 
-            return emd;
+            return result;
         }
 
         public static EvnedexSpreadsheet Create(MemoryStream stream, SpreadsheetDocumentType type)
         {
-            EvnedexSpreadsheet emd = new EvnedexSpreadsheet();
-            emd.Document = SpreadsheetDocument.Create(stream, type);
+            EvnedexSpreadsheet result = new EvnedexSpreadsheet();
+            result.Document = SpreadsheetDocument.Create(stream, type);
 
             // The stylesheet has to be built before any cell is given StyleCurrency or StyleDate.
-            emd.InitializeStyleSheet();
+            result.InitializeStyleSheet();
 
-            return emd;
+            return result;
         }
 
         /// <summary>
@@ -195,14 +195,14 @@ namespace Evnedex.IO.Interop.Excel
 
             cellRef = cellRef.ToUpper();
             int columnIndex = -1;
-            int m = 1;
+            int factor = 1;
 
             foreach (char cref in cellRef.ToCharArray().Reverse())
             {
                 if (char.IsLetter(cref))
                 {
-                    columnIndex += m * (cref - 'A' + 1);
-                    m *= 26;
+                    columnIndex += factor * (cref - 'A' + 1);
+                    factor *= 26;
                 }
             }
             return columnIndex;
@@ -214,7 +214,7 @@ namespace Evnedex.IO.Interop.Excel
         /// </summary>
         public static string GetColumnChars(int column)
         {
-            string ColumnChars = string.Empty;
+            string columnChars = string.Empty;
 
             int columnLetter = column % 26;
 
@@ -223,12 +223,12 @@ namespace Evnedex.IO.Interop.Excel
                 // The minus one is needed because the letter prefix has no zero digit. Without it,
                 // 26 would become "BA" instead of "AA".
                 column = (Int32)((Math.Floor(column / 26d)) - 1);
-                ColumnChars = GetColumnChars(column);
+                columnChars = GetColumnChars(column);
             }
 
-            ColumnChars = ColumnChars + Convert.ToChar(Convert.ToInt32('A') + columnLetter);
+            columnChars = columnChars + Convert.ToChar(Convert.ToInt32('A') + columnLetter);
 
-            return ColumnChars;
+            return columnChars;
         }
 
         /// <summary>
@@ -237,8 +237,6 @@ namespace Evnedex.IO.Interop.Excel
         /// </summary>
         public void Save()
         {
-            var stx = Document.WorkbookPart.Workbook.InnerXml;
-
             foreach (var wsp in WorkbookPart.WorksheetParts)
             {
                 wsp.Worksheet.Save();
@@ -357,9 +355,9 @@ namespace Evnedex.IO.Interop.Excel
         {
             return GetWorksheetPartByName(name).Worksheet;
         }
-        public SheetData GetSheetData(string id)
+        public SheetData GetSheetData(string sheetName)
         {
-            return GetWorksheetByName(id).GetFirstChild<SheetData>();
+            return GetWorksheetByName(sheetName).GetFirstChild<SheetData>();
         }
 
         public string GetValue(Cell cell)
@@ -575,7 +573,7 @@ namespace Evnedex.IO.Interop.Excel
             Cell insertedCell = null;
             // Cells are matched on the full reference, column letters plus row number, so the
             // column name must be in the same case as the stored references.
-            if (row.Elements<Cell>().Where(c => c.CellReference.Value == columnName + rowIndex).Count() > 0)
+            if (row.Elements<Cell>().Where(c => c.CellReference.Value == cellReference).Count() > 0)
             {
                 insertedCell = row.Elements<Cell>().Where(c => c.CellReference.Value == cellReference).First();
             }

@@ -351,7 +351,7 @@ namespace Evnedex.IO.Interop.Excel
       {
         if (char.IsLetter(c))
         {
-          index += factor * ((int)c - 64);
+          index += factor * (c - 64);
           factor *= 26;
         }
       }
@@ -377,7 +377,7 @@ namespace Evnedex.IO.Interop.Excel
         columnChars = EvnedexSpreadsheet.GetColumnChars(column);
       }
 
-      columnChars += System.Convert.ToChar(System.Convert.ToInt32((Char)'A') + rest);
+      columnChars += System.Convert.ToChar(System.Convert.ToInt32('A') + rest);
       return columnChars;
     }
 
@@ -710,11 +710,10 @@ namespace Evnedex.IO.Interop.Excel
     }
 
     /// <summary>Geeft de rijen van het opgegeven blad terug.</summary>
-    public SheetData GetSheetData(string id)
+    public SheetData GetSheetData(string sheetName)
     {
-      // Goes through the Worksheet DOM rather than ParseWorksheet; the id argument is looked up as
-      // a sheet name.
-      Worksheet sheet = GetWorksheetByName(id);
+      // Goes through the Worksheet DOM rather than ParseWorksheet.
+      Worksheet sheet = GetWorksheetByName(sheetName);
       return sheet.GetFirstChild<SheetData>();
     }
 

@@ -20,10 +20,10 @@ namespace Evnedex.IO.Interop.PDF
       {
          Evnedex.Diagnostics.Log.AppendLine("constructor EvnedexXMLtoPDF", LogCategory.Trace);
          // Only the exact value "1" turns on EO logging; any other non-empty value is ignored.
-         String L = ConfigurationManager.AppSettings["EOBaseLogFileOn"];
-         if (!String.IsNullOrEmpty(L))
+         String EOBaseLogFileOn = ConfigurationManager.AppSettings["EOBaseLogFileOn"];
+         if (!String.IsNullOrEmpty(EOBaseLogFileOn))
          {
-            if (L == "1")
+            if (EOBaseLogFileOn == "1")
             {
                Evnedex.Diagnostics.Log.AppendLine("AppSettings->EOBaseLogFileOn");
                Evnedex.Diagnostics.Log.AppendLine("  Set EO.Base.Runtime.LogFileName=AllegroEO.log ", LogCategory.Trace, LogLevel.Info);
@@ -34,7 +34,7 @@ namespace Evnedex.IO.Interop.PDF
          EO.Pdf.Runtime.AddLicense("YOUR_EO_PDF_LICENSE_KEY");
       }
 
-   #region EXAMPLE HOW TO OVERRIGDE A PDF PAGE BEFORE RENDERING
+   #region EXAMPLE HOW TO OVERRIDE A PDF PAGE BEFORE RENDERING
       /// <summary>
       /// Draws a rotated light-gray " CONCEPT " text at an offset of (300, 100) on each page as a
       /// draft watermark.
@@ -81,23 +81,22 @@ namespace Evnedex.IO.Interop.PDF
       Evnedex.Diagnostics.Log.AppendLine("xslt Loaded");
 
       // Creat XmlReader object from the input string
-      StringWriter sb = new StringWriter();
-      XmlWriter xrs = XmlWriter.Create(sb);
+      StringWriter output = new StringWriter();
       StringReader sr = new StringReader(XML);
       XmlReader xr = XmlReader.Create(sr);
 
       // Transform
-      xslt.Transform(xr, null, sb);
+      xslt.Transform(xr, null, output);
       Evnedex.Diagnostics.Log.AppendLine("xslt Transformed");
       // HtmlToPDF
       // apply server config
-      String E = ConfigurationManager.AppSettings["MaxConcurrentTaskCount"];
-      if (!String.IsNullOrEmpty(E))
+      String MaxConcurrentTaskCount = ConfigurationManager.AppSettings["MaxConcurrentTaskCount"];
+      if (!String.IsNullOrEmpty(MaxConcurrentTaskCount))
       {
          Evnedex.Diagnostics.Log.AppendLine("AppSettings->MaxConcurrentTaskCount (old value=" + HtmlToPdf.MaxConcurrentTaskCount + ")");
          // int.Parse throws on a non-numeric setting, which aborts the conversion before any PDF
          // is produced.
-         HtmlToPdf.MaxConcurrentTaskCount = (int.Parse(E));
+         HtmlToPdf.MaxConcurrentTaskCount = int.Parse(MaxConcurrentTaskCount);
       }
       Evnedex.Diagnostics.Log.AppendLine("EO.Pdf.HtmlToPdf.MaxConcurrentTaskCount=" + HtmlToPdf.MaxConcurrentTaskCount);
 
@@ -145,12 +144,11 @@ namespace Evnedex.IO.Interop.PDF
       }
 
    #endregion
-      MemoryStream me; 
-      me = new MemoryStream();
-      HtmlToPdf.ConvertHtml(sb.ToString(), me);
+      MemoryStream stream = new MemoryStream();
+      HtmlToPdf.ConvertHtml(output.ToString(), stream);
       Evnedex.Diagnostics.Log.AppendLine("<- XMLToPDF");
       // ToArray copies only the stream's Length, not the unused capacity of its backing array.
-      return me.ToArray();
+      return stream.ToArray();
    }
       /// <summary>Handles the CrashDataAvailable event of the Runtime control.</summary>
       /// <param name="sender">The source of the event.</param>
@@ -159,8 +157,8 @@ namespace Evnedex.IO.Interop.PDF
       {
          // Millisecond timestamps keep crash files apart; the file lands in the process working
          // directory.
-         string now = "EOcrash_" + DateTime.Now.ToString( "yyyyMMddHHmmssfff" ) + ".dat";
-         File.WriteAllBytes( now, e.Data );
+         string fileName = "EOcrash_" + DateTime.Now.ToString( "yyyyMMddHHmmssfff" ) + ".dat";
+         File.WriteAllBytes( fileName, e.Data );
       }
 
    }

@@ -109,7 +109,6 @@ namespace Evnedex.IO.Interop.PDF
             Log.AppendLine("xslt Loaded");
             
             StringWriter output = new StringWriter();
-            XmlWriter outputXmlWriter = XmlWriter.Create(output);
             XmlReader reader = XmlReader.Create(new StringReader(XML));
             // The transform writes straight into the StringWriter, and its text becomes the HTML
             // passed to ConvertHtml.
@@ -146,10 +145,10 @@ namespace Evnedex.IO.Interop.PDF
 
                 // define m Output Area
                 EO.Pdf.HtmlToPdf.Options.OutputArea = new RectangleF(
-                    (float)leftMargin,
-                    (float)topMargin,
-                    (float)PageWidth - (rightMargin + leftMargin),
-                    (float)PageHeight - (topMargin + bottomMargin));
+                    leftMargin,
+                    topMargin,
+                    PageWidth - (rightMargin + leftMargin),
+                    PageHeight - (topMargin + bottomMargin));
                 Log.AppendLine("Set EO.Pdf.HtmlToPdf.Options.OutputArea");
                 // The options are shared by every call: a watermark left by a draft goes.
                 EO.Pdf.HtmlToPdf.Options.BeforeRenderPage = null;
@@ -168,10 +167,10 @@ namespace Evnedex.IO.Interop.PDF
                 float leftMargin = 0.5f;
                 // define m Output Area
                 EO.Pdf.HtmlToPdf.Options.OutputArea = new RectangleF(
-                    (float)leftMargin,
-                    (float)topMargin,
-                    (float)PageWidth - (rightMargin + leftMargin),
-                    (float)PageHeight - (topMargin + bottomMargin));
+                    leftMargin,
+                    topMargin,
+                    PageWidth - (rightMargin + leftMargin),
+                    PageHeight - (topMargin + bottomMargin));
                 Log.AppendLine("Set EO.Pdf.HtmlToPdf.Options.OutputArea");
 
                 // EO.Pdf fills in the {page_number} and {total_pages} placeholders for each page,
