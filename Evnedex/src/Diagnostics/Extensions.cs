@@ -63,13 +63,13 @@ namespace Evnedex.Diagnostics
          if (e.InnerException != null)
             text += BuildValueString(e.InnerException);
 
-         text += string.Format("Source\t\t: {0}\r\n", ((e.Source != null) ? (e.Source.ToString().Trim()) : ("Unknown")));
+         text += string.Format("Source\t\t: {0}\r\n", ((e.Source != null) ? (e.Source.Trim()) : ("Unknown")));
          text += string.Format("Method\t\t: {0}\r\n", ((e.TargetSite != null) ? (e.TargetSite.Name) : ("Unknown")));
          // Date and time are taken when the text is built, not when the exception was thrown.
          text += string.Format("Date\t\t: {0}\r\n", DateTime.Now.ToShortDateString());
          text += string.Format("Time\t\t: {0}\r\n", DateTime.Now.ToLongTimeString());
          text += string.Format("Computer\t: {0}\r\n", Dns.GetHostName());
-         text += string.Format("Error\t\t: {0}\r\n", ((e.Message != null) ? (e.Message.ToString().Trim()) : ("Unknown")));
+         text += string.Format("Error\t\t: {0}\r\n", ((e.Message != null) ? (e.Message.Trim()) : ("Unknown")));
          text += string.Format("Stack Trace: \r\n{0}\r\n", ((e.StackTrace != null) ? (e.StackTrace) : ("Unknown")));
          text += "^^-------------------------------------------------------------------^^\r\n";
 
@@ -99,8 +99,7 @@ namespace Evnedex.Diagnostics
          else if (o is IEnumerable)
          {
             var enumerable = o as IEnumerable;
-            var enumerableType = o.GetType().Name;
-            sb.Append(enumerableType);
+            sb.Append(o.GetType().Name);
 
             var i = 0;
 
@@ -122,8 +121,7 @@ namespace Evnedex.Diagnostics
          }
          else
          {
-            var type = o.GetType().Name;
-            sb.Append(type);
+            sb.Append(o.GetType().Name);
 
             foreach (var property in o.GetType().GetProperties())
             {
