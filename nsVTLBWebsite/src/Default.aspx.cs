@@ -87,12 +87,11 @@ namespace nsVTLBWebsite
                 TUitvoerRecord uit = new TUitvoerRecord();
                 // The returned code is only shown in the text; success is judged from
                 // uit.berFoutCode afterwards.
-                int i = ber.ToonVTLBBerekening(inv, ref uit, ext);
-                sTxt += $"Result={i}\r\n";
+                int iResult = ber.ToonVTLBBerekening(inv, ref uit, ext);
+                sTxt += $"Result={iResult}\r\n";
                 sTxt += $"{ext.xmlNaam}\r\n";
 
-                int iAantalInw = uit.kndAantalInwonend;
-                sTxt += $"{iAantalInw}\r\n";
+                sTxt += $"{uit.kndAantalInwonend}\r\n";
 
                 sTxt += $"Leeftijd={uit.schLeeftijd}\r\n";
 
@@ -106,7 +105,7 @@ namespace nsVTLBWebsite
                 }
                 else
                 {
-                    sTxt += $"  >> {string.Format("Error-{0}", uit.berFoutCode)}\r\n";
+                    sTxt += $"  >> Error-{uit.berFoutCode}\r\n";
                 }
             }
             catch (System.Exception ex)
